@@ -1,9 +1,12 @@
 /*
- * The main window, built from plain Windows Forms controls in code. It shows one view at a time:
- * the home view, or the detail view of a project file that LoadProject parsed. Its texts go through
- * Lang.T and are applied again once Program's Shown handler has set the saved language.
+ * The main window, built from plain Windows Forms controls in code. Once shown it starts the
+ * scanner on the user's Downloads and Documents folders and lists what it finds; the search box
+ * filters that list with the fuzzy scorer. It shows one view at a time: the list, or the detail
+ * view of a project file that LoadProject parsed. Its texts go through Lang.T and are applied again
+ * once Program's Shown handler has set the saved language.
  */
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -21,11 +24,26 @@ namespace FlOverlay
         const int PluginRowsThatFit = 12;
 
         readonly Font _titleFont, _headFont;
+        readonly Button _rescan = new Button { AutoSize = true };
+        readonly Label _count = new Label { Name = "count", AutoSize = true, Margin = new Padding(12, 8, 12, 0) };
         readonly Panel _home = new Panel { Dock = DockStyle.Fill };
+        readonly TextBox _search = new TextBox { Name = "search", Dock = DockStyle.Top };
+        readonly Label _searchHint = new Label { Dock = DockStyle.Fill, ForeColor = Color.Gray };
+        readonly ListView _list = new ListView
+        {
+            Name = "list", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true,
+            MultiSelect = false, HideSelection = false,
+        };
         readonly Panel _detail = new Panel { Dock = DockStyle.Fill };
         readonly Panel _detailBody = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
         readonly Button _detailBack = new Button { Location = new Point(12, 10), AutoSize = true };
         Control _view;
+
+        readonly ProjectScanner _scanner = new ProjectScanner();
+        readonly List<ProjectItem> _projects = new List<ProjectItem>();
+        readonly List<ProjectItem> _pending = new List<ProjectItem>();    // found, not yet listed
+        List<ProjectItem> _shown = new List<ProjectItem>();                 // the list's rows, in order
+        bool _scanning, _closed;
 
         // What the detail view shows, kept so that a change of language can fill it again.
         FlpProject _project;
@@ -39,6 +57,31 @@ namespace FlOverlay
             _titleFont = new Font(Font.FontFamily, 16f, FontStyle.Bold);
             _headFont = new Font(Font.FontFamily, Font.Size, FontStyle.Bold);
 
+            var topBar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 42, Padding = new Padding(8, 6, 8, 0) };
+            topBar.Controls.Add(_rescan);
+            topBar.Controls.Add(_count);
+            _rescan.Click += (s, e) => Scan(PriorityFolders());
+
+            _search.Controls.Add(_searchHint);
+            _searchHint.Click += (s, e) => _search.Focus();
+            _search.TextChanged += (s, e) =>
+            {
+                _searchHint.Visible = _search.TextLength == 0;
+                RefreshList();
+            };
+            _search.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode != Keys.Enter) return;
+                e.SuppressKeyPress = true;
+                OpenRow(_list.SelectedIndices.Count > 0 ? _list.SelectedIndices[0] : 0);
+            };
+            _list.Columns.Add("", 440);
+            _list.Columns.Add("", 160);
+            _list.Columns.Add("", 100);
+            _list.ItemActivate += (s, e) => OpenRow(_list.SelectedIndices[0]);
+            _home.Controls.Add(_list);
+            _home.Controls.Add(_search);
+
             var detailBar = new Panel { Dock = DockStyle.Top, Height = 46 };
             detailBar.Controls.Add(_detailBack);
             _detailBack.Click += (s, e) => ShowView(_home);
@@ -47,6 +90,7 @@ namespace FlOverlay
 
             Controls.Add(_detail);
             Controls.Add(_home);
+            Controls.Add(topBar);
             ShowView(_home);
             ApplyLanguage();
         }
@@ -55,7 +99,124 @@ namespace FlOverlay
         {
             base.OnShown(e);    // Program's Shown handler sets Lang.Current from the settings here
             ApplyLanguage();
+            _search.Focus();
+            Scan(PriorityFolders());
         }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            _closed = true;
+            _scanner.Cancel();
+            base.OnFormClosed(e);
+        }
+
+        /// <summary>
+        /// The user's Downloads and Documents folders, those that exist: zips and projects land
+        /// there first, so they are walked before the drives.
+        /// </summary>
+        static IEnumerable<string> PriorityFolders() =>
+            new[]
+            {
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads"),
+                Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+            }.Where(Directory.Exists).ToList();
+
+        /// <summary>
+        /// Walks these folders, then the fixed drives, skipping the projects already listed. It
+        /// does nothing while a walk runs, since ScanAsync would reset the running walk's stop flag.
+        /// </summary>
+        internal void Scan(IEnumerable<string> priorityFolders)
+        {
+            if (_scanning) return;
+            _scanning = true;
+            UpdateCount();
+            // The scanner reads this set from its own thread for the whole walk, so it gets a copy.
+            var known = new HashSet<string>(_projects.Select(p => p.Path), StringComparer.OrdinalIgnoreCase);
+            _scanner.ScanAsync(priorityFolders, known, OnFound, () => Post(ScanDone));
+        }
+
+        /// <summary>
+        /// Runs on the scan thread. Finds are gathered, and one flush at a time is handed to the UI
+        /// thread, so a burst of finds redraws the list once.
+        /// </summary>
+        void OnFound(ProjectItem item)
+        {
+            lock (_pending)
+            {
+                _pending.Add(item);
+                if (_pending.Count > 1) return;    // a flush is already on its way
+            }
+            Post(FlushFound);
+        }
+
+        void FlushFound()
+        {
+            lock (_pending)
+            {
+                _projects.AddRange(_pending);
+                _pending.Clear();
+            }
+            RefreshList();
+        }
+
+        void ScanDone()
+        {
+            _scanning = false;
+            UpdateCount();
+            if (_scanner.StoppedIdle)
+                ToastForm.Notify(Lang.T("n_scanstopped"), Lang.T("n_scanidle", _projects.Count), ToastForm.Warn);
+            else
+                ToastForm.Notify(Lang.T("n_scandone"), Lang.T("n_scanfound", _projects.Count), ToastForm.Good);
+        }
+
+        /// <summary>
+        /// Runs an action on the UI thread, and never once the form has closed.
+        /// </summary>
+        void Post(Action action)
+        {
+            try
+            {
+                if (!_closed) BeginInvoke((MethodInvoker)(() => { if (!_closed) action(); }));
+            }
+            catch (InvalidOperationException) { /* the window is gone */ }
+        }
+
+        /// <summary>
+        /// Fills the list: every project newest first, or with a query the names that match it,
+        /// best score first.
+        /// </summary>
+        void RefreshList()
+        {
+            string query = _search.Text;
+            _shown = string.IsNullOrEmpty(query)
+                ? _projects.OrderByDescending(p => p.Modified).ToList()
+                : _projects.Select(p => new { p, score = Fuzzy.Score(Path.GetFileName(p.Path), query) })
+                           .Where(x => x.score >= 0)
+                           .OrderByDescending(x => x.score).ThenByDescending(x => x.p.Modified)
+                           .Select(x => x.p).ToList();
+            _list.BeginUpdate();
+            _list.Items.Clear();
+            _list.Items.AddRange(_shown.Select(p => new ListViewItem(new[]
+                { Path.GetFileName(p.Path), p.Modified.ToString("g"), SizeText(p.SizeBytes) })).ToArray());
+            _list.EndUpdate();
+            UpdateCount();
+        }
+
+        void UpdateCount()
+        {
+            int n = _projects.Count;
+            _count.Text = _scanning ? Lang.T("count_scanning", n) : Lang.T(n == 1 ? "count_one" : "count_many", n);
+        }
+
+        void OpenRow(int row)
+        {
+            if (row < _shown.Count) LoadProject(_shown[row].Path);
+        }
+
+        /// <summary>
+        /// A byte count in KB or MB, written as the detail view writes a project's size.
+        /// </summary>
+        static string SizeText(long bytes) => new FlpProject { FileSizeBytes = bytes }.FileSizeDisplay;
 
         /// <summary>
         /// Parses a .flp, or a zip holding one, and shows its detail view; a file that doesn't
@@ -86,6 +247,12 @@ namespace FlOverlay
 
         void ApplyLanguage()
         {
+            _rescan.Text = Lang.T("btn_rescan");
+            _searchHint.Text = Lang.T("search_ph");
+            _list.Columns[0].Text = Lang.T("sort_Name");
+            _list.Columns[1].Text = Lang.T("sort_Date");
+            _list.Columns[2].Text = Lang.T("sort_Size");
+            UpdateCount();
             _detailBack.Text = Lang.T("btn_back");
             if (_view == _detail) FillDetail();
         }
