@@ -1,8 +1,8 @@
 /*
  * The main window, built from plain Windows Forms controls in code. Once shown it starts the
  * scanner on the user's Downloads and Documents folders and lists what it finds; the search box
- * filters that list with the fuzzy scorer. It shows one view at a time: the list, or the detail
- * view of a project file that LoadProject parsed. Its texts go through Lang.T and are applied again
+ * filters that list with the fuzzy scorer. It shows one view at a time: the list, the detail view
+ * of a project file that LoadProject parsed, or the stats of the projects listed. Its texts go through Lang.T and are applied again
  * once Program's Shown handler has set the saved language.
  */
 using System;
@@ -25,6 +25,7 @@ namespace FlOverlay
 
         readonly Font _titleFont, _headFont;
         readonly Button _rescan = new Button { AutoSize = true };
+        readonly Button _statsButton = new Button { AutoSize = true };
         readonly Label _count = new Label { Name = "count", AutoSize = true, Margin = new Padding(12, 8, 12, 0) };
         readonly Panel _home = new Panel { Dock = DockStyle.Fill };
         readonly TextBox _search = new TextBox { Name = "search", Dock = DockStyle.Top };
@@ -34,9 +35,13 @@ namespace FlOverlay
             Name = "list", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true,
             MultiSelect = false, HideSelection = false,
         };
-        readonly Panel _detail = new Panel { Dock = DockStyle.Fill };
+        readonly Panel _detail;
         readonly Panel _detailBody = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
-        readonly Button _detailBack = new Button { Location = new Point(12, 10), AutoSize = true };
+        readonly Button _detailBack = new Button { AutoSize = true };
+        readonly Panel _stats;
+        readonly StatsView _statsView = new StatsView { Name = "stats", Dock = DockStyle.Fill };
+        readonly Button _statsBack = new Button { AutoSize = true };
+        StatsEngine _statsEngine;
         Control _view;
 
         readonly ProjectScanner _scanner = new ProjectScanner();
@@ -59,8 +64,10 @@ namespace FlOverlay
 
             var topBar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 42, Padding = new Padding(8, 6, 8, 0) };
             topBar.Controls.Add(_rescan);
+            topBar.Controls.Add(_statsButton);
             topBar.Controls.Add(_count);
             _rescan.Click += (s, e) => Scan(PriorityFolders());
+            _statsButton.Click += (s, e) => OpenStats();
 
             _search.Controls.Add(_searchHint);
             _searchHint.Click += (s, e) => _search.Focus();
@@ -82,12 +89,10 @@ namespace FlOverlay
             _home.Controls.Add(_list);
             _home.Controls.Add(_search);
 
-            var detailBar = new Panel { Dock = DockStyle.Top, Height = 46 };
-            detailBar.Controls.Add(_detailBack);
-            _detailBack.Click += (s, e) => ShowView(_home);
-            _detail.Controls.Add(_detailBody);
-            _detail.Controls.Add(detailBar);
+            _detail = WithBackBar(_detailBody, _detailBack);
+            _stats = WithBackBar(_statsView, _statsBack);
 
+            Controls.Add(_stats);
             Controls.Add(_detail);
             Controls.Add(_home);
             Controls.Add(topBar);
@@ -107,6 +112,7 @@ namespace FlOverlay
         {
             _closed = true;
             _scanner.Cancel();
+            _statsEngine?.Cancel();
             base.OnFormClosed(e);
         }
 
@@ -214,9 +220,24 @@ namespace FlOverlay
         }
 
         /// <summary>
+        /// Counts the projects listed so far, then has the stats engine add their tempos and
+        /// plugins, repainting as it goes. A new engine each time, so that a run still stopping
+        /// can't be restarted by the next one's reset.
+        /// </summary>
+        internal void OpenStats()
+        {
+            _statsEngine?.Cancel();
+            _statsView.Data = StatsData.Count(_projects, DateTime.Today);
+            _statsEngine = new StatsEngine();
+            _statsEngine.AnalyzeAsync(new List<ProjectItem>(_projects), _statsView.Data,
+                                      () => Post(_statsView.Invalidate), () => Post(_statsView.Invalidate));
+            ShowView(_stats);
+        }
+
+        /// <summary>
         /// A byte count in KB or MB, written as the detail view writes a project's size.
         /// </summary>
-        static string SizeText(long bytes) => new FlpProject { FileSizeBytes = bytes }.FileSizeDisplay;
+        internal static string SizeText(long bytes) => new FlpProject { FileSizeBytes = bytes }.FileSizeDisplay;
 
         /// <summary>
         /// Parses a .flp, or a zip holding one, and shows its detail view; a file that doesn't
@@ -238,23 +259,44 @@ namespace FlOverlay
             ShowView(_detail);
         }
 
+        /// <summary>
+        /// A view of the body under a bar holding its Back button, which returns to the list.
+        /// </summary>
+        Panel WithBackBar(Control body, Button back)
+        {
+            var view = new Panel { Dock = DockStyle.Fill };
+            var bar = new Panel { Dock = DockStyle.Top, Height = 46 };
+            back.Location = new Point(12, 10);
+            back.Click += (s, e) => ShowView(_home);
+            bar.Controls.Add(back);
+            view.Controls.Add(body);
+            view.Controls.Add(bar);
+            return view;
+        }
+
+        /// <summary>
+        /// Shows one view; leaving the stats view stops its analysis.
+        /// </summary>
         void ShowView(Control view)
         {
+            if (view != _stats) _statsEngine?.Cancel();
             _view = view;
-            foreach (var v in new[] { _home, _detail })
+            foreach (var v in new[] { _home, _detail, _stats })
                 v.Visible = v == view;
         }
 
         void ApplyLanguage()
         {
             _rescan.Text = Lang.T("btn_rescan");
+            _statsButton.Text = Lang.T("btn_stats");
             _searchHint.Text = Lang.T("search_ph");
             _list.Columns[0].Text = Lang.T("sort_Name");
             _list.Columns[1].Text = Lang.T("sort_Date");
             _list.Columns[2].Text = Lang.T("sort_Size");
             UpdateCount();
-            _detailBack.Text = Lang.T("btn_back");
+            _detailBack.Text = _statsBack.Text = Lang.T("btn_back");
             if (_view == _detail) FillDetail();
+            _statsView.Invalidate();
         }
 
         void FillDetail()

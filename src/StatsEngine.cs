@@ -42,6 +42,32 @@ namespace FlOverlay
         public volatile bool Complete;
 
         /// <summary>
+        /// A fresh StatsData holding the totals, the activity per day and the streaks of these
+        /// projects, counted back from today; Run then adds the tempo and plugin figures. A path
+        /// containing "backup", in any case, is a backup, as FlpParser.IsBetterEntry tells them.
+        /// </summary>
+        public static StatsData Count(IEnumerable<ProjectItem> projects, DateTime today)
+        {
+            var data = new StatsData();
+            today = today.Date;
+            foreach (var p in projects)
+            {
+                if (p.Path.IndexOf("backup", StringComparison.OrdinalIgnoreCase) >= 0) data.TotalBackups++;
+                else data.TotalProjects++;
+                data.TotalSize += p.SizeBytes;
+                data.ActivityByDay.TryGetValue(p.Modified.Date, out int n);
+                data.ActivityByDay[p.Modified.Date] = n + 1;
+            }
+            for (int i = 0; i < 30; i++)
+                if (data.ActivityByDay.ContainsKey(today.AddDays(-i))) data.ActiveDays30++;
+            // Span k is the 7 days that end 7 * k days before today; the streak ends at the
+            // first span with no active day.
+            while (Enumerable.Range(0, 7).Any(i => data.ActivityByDay.ContainsKey(today.AddDays(-7 * data.StreakWeeks - i))))
+                data.StreakWeeks++;
+            return data;
+        }
+
+        /// <summary>
         /// Example: 125 gives (int)12.5 - 9 = 3, which is the "120" label. 100 gives bin 1, 179.9
         /// gives bin 8 and anything below 100, including negatives, gives bin 0. NaN passes both
         /// tests, so callers must filter it out first, as Run does.
