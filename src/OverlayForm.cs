@@ -2,14 +2,17 @@
  * The main window, built from plain Windows Forms controls in code. Once shown it starts the
  * scanner on the user's Downloads and Documents folders and lists what it finds; the search box
  * filters that list with the fuzzy scorer. It shows one view at a time: the list, the detail view
- * of a project file that LoadProject parsed, or the stats of the projects listed. Its texts go through Lang.T and are applied again
- * once Program's Shown handler has set the saved language.
+ * of a project file that LoadProject parsed, or the stats of the projects listed. Its texts go
+ * through Lang.T and are applied again once Program's Shown handler has set the saved language;
+ * the language picker changes and saves that language. The quick-search shortcut from the settings
+ * is registered as a system-wide hotkey that brings the window up with its search box focused.
  */
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using FlOverlay.Flp;
 
@@ -22,11 +25,26 @@ namespace FlOverlay
         /// counted in "+N more".
         /// </summary>
         const int PluginRowsThatFit = 12;
+        const int WmHotkey = 0x0312, HotkeyId = 1;
+        /// <summary>
+        /// Program's shortcut notice stays up this long; a failed-shortcut notice follows it.
+        /// </summary>
+        const int ShortcutNoticeMs = 6000;
+
+        [DllImport("user32.dll")]
+        static extern bool RegisterHotKey(IntPtr hWnd, int id, int modifiers, int key);
+        [DllImport("user32.dll")]
+        static extern bool UnregisterHotKey(IntPtr hWnd, int id);
+
+        readonly Settings _settings = Settings.Load();
+        bool _hotkeyRegistered, _hotkeyFailed;
 
         readonly Font _titleFont, _headFont;
         readonly Button _rescan = new Button { AutoSize = true };
         readonly Button _statsButton = new Button { AutoSize = true };
         readonly Label _count = new Label { Name = "count", AutoSize = true, Margin = new Padding(12, 8, 12, 0) };
+        readonly Label _languageLabel = new Label { AutoSize = true, Margin = new Padding(24, 8, 4, 0) };
+        readonly ComboBox _language = new ComboBox { Name = "language", DropDownStyle = ComboBoxStyle.DropDownList, Width = 130 };
         readonly Panel _home = new Panel { Dock = DockStyle.Fill };
         readonly TextBox _search = new TextBox { Name = "search", Dock = DockStyle.Top };
         readonly Label _searchHint = new Label { Dock = DockStyle.Fill, ForeColor = Color.Gray };
@@ -66,6 +84,10 @@ namespace FlOverlay
             topBar.Controls.Add(_rescan);
             topBar.Controls.Add(_statsButton);
             topBar.Controls.Add(_count);
+            topBar.Controls.Add(_languageLabel);
+            topBar.Controls.Add(_language);
+            _language.Items.AddRange(Lang.Names);
+            _language.SelectedIndexChanged += (s, e) => ChooseLanguage(_language.SelectedIndex);
             _rescan.Click += (s, e) => Scan(PriorityFolders());
             _statsButton.Click += (s, e) => OpenStats();
 
@@ -106,11 +128,54 @@ namespace FlOverlay
             ApplyLanguage();
             _search.Focus();
             Scan(PriorityFolders());
+            if (_hotkeyFailed)
+            {
+                var later = new Timer { Interval = ShortcutNoticeMs };
+                later.Tick += (s, ev) =>
+                {
+                    later.Dispose();
+                    ToastForm.Notify(Lang.T("n_hotkeybusy"), Lang.T("n_hotkeybusy_d", _settings.HotkeyDescription()), ToastForm.Warn);
+                };
+                later.Start();
+            }
+        }
+
+        /// <summary>
+        /// Registers the shortcut from the settings as a system-wide hotkey. Where that fails,
+        /// taken by another program or with no user32 at all (as under Mono), the window goes on
+        /// without it and says so once it is shown.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (!_settings.HotkeyEnabled) return;
+            Keys key = _settings.Hotkey;
+            int modifiers = ((key & Keys.Alt) != 0 ? 1 : 0) | ((key & Keys.Control) != 0 ? 2 : 0) | ((key & Keys.Shift) != 0 ? 4 : 0);
+            try { _hotkeyRegistered = RegisterHotKey(Handle, HotkeyId, modifiers, (int)(key & Keys.KeyCode)); }
+            catch (Exception) { _hotkeyRegistered = false; }
+            _hotkeyFailed = !_hotkeyRegistered;
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WmHotkey) BringUpSearch();
+            base.WndProc(ref m);
+        }
+
+        void BringUpSearch()
+        {
+            if (WindowState == FormWindowState.Minimized) WindowState = FormWindowState.Normal;
+            Show();
+            Activate();
+            ShowView(_home);
+            _search.Focus();
+            _search.SelectAll();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             _closed = true;
+            if (_hotkeyRegistered) UnregisterHotKey(Handle, HotkeyId);
             _scanner.Cancel();
             _statsEngine?.Cancel();
             base.OnFormClosed(e);
@@ -285,8 +350,23 @@ namespace FlOverlay
                 v.Visible = v == view;
         }
 
+        /// <summary>
+        /// Sets, saves and applies the language picked at this index; picking the language in use,
+        /// as ApplyLanguage does when it shows it, changes nothing.
+        /// </summary>
+        void ChooseLanguage(int index)
+        {
+            if (index < 0 || Lang.Codes[index] == Lang.Current) return;
+            Lang.Current = _settings.Language = Lang.Codes[index];
+            _settings.Save();
+            ApplyLanguage();
+            ToastForm.Notify(Lang.T("n_langset"), Lang.Names[index], ToastForm.Good);
+        }
+
         void ApplyLanguage()
         {
+            _languageLabel.Text = Lang.T("set_language");
+            _language.SelectedIndex = Array.IndexOf(Lang.Codes, Lang.Current);
             _rescan.Text = Lang.T("btn_rescan");
             _statsButton.Text = Lang.T("btn_stats");
             _searchHint.Text = Lang.T("search_ph");

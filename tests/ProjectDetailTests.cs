@@ -30,7 +30,7 @@ namespace FlOverlay.Tests
             using (var form = new OverlayForm())
             {
                 form.LoadProject(flp);
-                var texts = LabelTexts(form).ToList();
+                var texts = Texts(form).ToList();
                 Assert.Contains("Night Drive", texts);
                 Assert.Contains(120.0.ToString("0.0"), texts);
                 Assert.Contains("DJ Test", texts);
@@ -39,14 +39,14 @@ namespace FlOverlay.Tests
                 Assert.DoesNotContain("in pack.zip", texts);
 
                 form.LoadProject(zip);
-                texts = LabelTexts(form).ToList();
+                texts = Texts(form).ToList();
                 Assert.Contains("Night Drive", texts);
                 Assert.Contains("in pack.zip", texts);
                 Assert.DoesNotContain("Old Drive", texts);
 
                 File.WriteAllText(flp, "not a project");
                 form.LoadProject(flp);
-                Assert.Contains("Couldn't read that file", LabelTexts(form));
+                Assert.Contains("Couldn't read that file", Texts(form));
             }
         }
 

@@ -61,8 +61,8 @@ namespace FlOverlay.Tests
 
         public static T Find<T>(Control root, string name) where T : Control => (T)root.Controls.Find(name, true).Single();
 
-        public static IEnumerable<string> LabelTexts(Control root) =>
-            root.Controls.Cast<Control>().SelectMany(c => (c is Label ? new[] { c.Text } : new string[0]).Concat(LabelTexts(c)));
+        public static IEnumerable<string> Texts(Control root) =>
+            root.Controls.Cast<Control>().SelectMany(c => new[] { c.Text }.Concat(Texts(c)));
 
         /// <summary>
         /// Runs the form's messages until the condition holds or the time is up.
