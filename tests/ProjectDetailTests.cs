@@ -19,7 +19,7 @@ namespace FlOverlay.Tests
             string dir = NewFolder();
             string flp = Path.Combine(dir, "night.flp"), backup = Path.Combine(dir, "old.flp"), zip = Path.Combine(dir, "pack.zip");
             File.WriteAllBytes(flp, FlpBytes(Word(66, 120), Text(194, "Night Drive"), Text(207, "DJ Test"),
-                                        Text(201, "Sytrus"), Text(203, "Kick"), Text(203, "Clap")));
+                                        Text(201, "Lead Synth"), Text(203, "Kick"), Text(203, "Clap")));
             File.WriteAllBytes(backup, Project("Old Drive", 100));
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
             {
@@ -34,7 +34,7 @@ namespace FlOverlay.Tests
                 Assert.Contains("Night Drive", texts);
                 Assert.Contains(120.0.ToString("0.0"), texts);
                 Assert.Contains("DJ Test", texts);
-                Assert.Contains("Sytrus", texts);
+                Assert.Contains("Lead Synth", texts);
                 Assert.Contains("2", texts);                 // channels, counted from their names
                 Assert.DoesNotContain("in pack.zip", texts);
 

@@ -18,8 +18,8 @@ namespace FlOverlay.Tests
         public void StatsViewGathersTemposAndTopPlugins()
         {
             string root = NewFolder();
-            File.WriteAllBytes(Path.Combine(root, "stats-slow.flp"), Project("Slow", 90, "Sytrus", "Reverb"));
-            File.WriteAllBytes(Path.Combine(root, "stats-fast.flp"), Project("Fast", 128, "Sytrus"));
+            File.WriteAllBytes(Path.Combine(root, "stats-slow.flp"), Project("Slow", 90, "Lead Synth", "Reverb"));
+            File.WriteAllBytes(Path.Combine(root, "stats-fast.flp"), Project("Fast", 128, "Lead Synth"));
 
             var form = new OverlayForm();
             try
@@ -32,7 +32,7 @@ namespace FlOverlay.Tests
                 var view = Find<StatsView>(form, "stats");
                 Assert.True(PumpUntil(() => view.Data.Complete));
                 Assert.Equal(new[] { 1, 0, 0, 1, 0, 0, 0, 0, 0, 0 }, view.Data.BpmBins);
-                Assert.Equal(new KeyValuePair<string, int>("Sytrus", 2), view.Data.TopPlugins[0]);
+                Assert.Equal(new KeyValuePair<string, int>("Lead Synth", 2), view.Data.TopPlugins[0]);
                 Assert.Equal(2, view.Data.TotalProjects);
             }
             finally { form.Close(); form.Dispose(); }
