@@ -37,7 +37,7 @@ namespace FlOverlay
         static extern bool UnregisterHotKey(IntPtr hWnd, int id);
 
         readonly Settings _settings = Settings.Load();
-        bool _hotkeyRegistered, _hotkeyFailed;
+        bool _hotkeyRegistered;
 
         readonly Font _titleFont, _headFont;
         readonly Button _rescan = new Button { AutoSize = true };
@@ -128,7 +128,7 @@ namespace FlOverlay
             ApplyLanguage();
             _search.Focus();
             Scan(PriorityFolders());
-            if (_hotkeyFailed)
+            if (_settings.HotkeyEnabled && !_hotkeyRegistered)
             {
                 var later = new Timer { Interval = ShortcutNoticeMs };
                 later.Tick += (s, ev) =>
@@ -153,7 +153,6 @@ namespace FlOverlay
             int modifiers = ((key & Keys.Alt) != 0 ? 1 : 0) | ((key & Keys.Control) != 0 ? 2 : 0) | ((key & Keys.Shift) != 0 ? 4 : 0);
             try { _hotkeyRegistered = RegisterHotKey(Handle, HotkeyId, modifiers, (int)(key & Keys.KeyCode)); }
             catch (Exception) { _hotkeyRegistered = false; }
-            _hotkeyFailed = !_hotkeyRegistered;
         }
 
         protected override void WndProc(ref Message m)

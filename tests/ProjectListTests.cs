@@ -23,8 +23,6 @@ namespace FlOverlay.Tests
                 s.Write(bytes, 0, bytes.Length);
         }
 
-        static List<string> Names(ListView list) => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
-
         [Fact]
         public void ScanListsProjectsAndZipsHoldingOne()
         {
@@ -38,18 +36,14 @@ namespace FlOverlay.Tests
             Zip(Path.Combine(root, "scan-empty.zip"), "readme.txt", new byte[] { 1, 2, 3 });
             File.WriteAllBytes(Path.Combine(hidden, "scan-hidden.flp"), Project("Hidden", 120));
 
-            var form = new OverlayForm();
-            try
+            using (var form = ScannedForm(root, "scan-song.flp", "scan-pack.zip"))
             {
-                var list = Find<ListView>(form, "list");
-                Assert.NotEqual(IntPtr.Zero, form.Handle);    // finds reach the list through the window's messages
-                form.Scan(new[] { root });
-                Assert.True(PumpUntil(() => Names(list).Contains("scan-song.flp") && Names(list).Contains("scan-pack.zip")));
+                var names = Names(Find<ListView>(form, "list"));
                 Assert.Contains("found", Find<Label>(form, "count").Text);
-                Assert.DoesNotContain("scan-empty.zip", Names(list));
-                Assert.DoesNotContain("scan-hidden.flp", Names(list));
+                Assert.DoesNotContain("scan-empty.zip", names);
+                Assert.DoesNotContain("scan-hidden.flp", names);
+                form.Close();
             }
-            finally { form.Close(); form.Dispose(); }
         }
 
         [Fact]
@@ -65,17 +59,13 @@ namespace FlOverlay.Tests
                 File.SetLastWriteTime(Path.Combine(root, mine[i]), DateTime.Now.AddDays(i - 3));
             }
 
-            var form = new OverlayForm();
-            try
+            using (var form = ScannedForm(root, mine))
             {
-                var list = Find<ListView>(form, "list");
-                Assert.NotEqual(IntPtr.Zero, form.Handle);    // finds reach the list through the window's messages
-                form.Scan(new[] { root });
-                Assert.True(PumpUntil(() => mine.All(Names(list).Contains)));
                 Find<TextBox>(form, "search").Text = "beat";
-                Assert.Equal(new[] { "beat tape.flp", "a big electro anthem track.flp" }, Names(list).Where(mine.Contains));
+                Assert.Equal(new[] { "beat tape.flp", "a big electro anthem track.flp" },
+                             Names(Find<ListView>(form, "list")).Where(mine.Contains));
+                form.Close();
             }
-            finally { form.Close(); form.Dispose(); }
         }
 
         [Fact]

@@ -4,9 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
 using Xunit;
 using static FlOverlay.Tests.TestFiles;
 
@@ -21,21 +19,16 @@ namespace FlOverlay.Tests
             File.WriteAllBytes(Path.Combine(root, "stats-slow.flp"), Project("Slow", 90, "Lead Synth", "Reverb"));
             File.WriteAllBytes(Path.Combine(root, "stats-fast.flp"), Project("Fast", 128, "Lead Synth"));
 
-            var form = new OverlayForm();
-            try
+            using (var form = ScannedForm(root, "stats-slow.flp", "stats-fast.flp"))
             {
-                var list = Find<ListView>(form, "list");
-                Assert.NotEqual(IntPtr.Zero, form.Handle);
-                form.Scan(new[] { root });
-                Assert.True(PumpUntil(() => list.Items.Count >= 2));
                 form.OpenStats();
                 var view = Find<StatsView>(form, "stats");
                 Assert.True(PumpUntil(() => view.Data.Complete));
                 Assert.Equal(new[] { 1, 0, 0, 1, 0, 0, 0, 0, 0, 0 }, view.Data.BpmBins);
                 Assert.Equal(new KeyValuePair<string, int>("Lead Synth", 2), view.Data.TopPlugins[0]);
                 Assert.Equal(2, view.Data.TotalProjects);
+                form.Close();
             }
-            finally { form.Close(); form.Dispose(); }
         }
 
         static ProjectItem Item(string path, int daysAgo, long size = 0) =>

@@ -59,6 +59,22 @@ namespace FlOverlay.Tests
             return dir;
         }
 
+        public static List<string> Names(ListView list) => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+
+        /// <summary>
+        /// A form whose scan, started on this folder, has listed these names. The walk goes on
+        /// into the drives until the form closes.
+        /// </summary>
+        public static OverlayForm ScannedForm(string root, params string[] names)
+        {
+            var form = new OverlayForm();
+            Assert.NotEqual(IntPtr.Zero, form.Handle);    // finds reach the list through the window's messages
+            form.Scan(new[] { root });
+            var list = Find<ListView>(form, "list");
+            Assert.True(PumpUntil(() => names.All(Names(list).Contains)));
+            return form;
+        }
+
         public static T Find<T>(Control root, string name) where T : Control => (T)root.Controls.Find(name, true).Single();
 
         public static IEnumerable<string> Texts(Control root) =>
