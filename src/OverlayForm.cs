@@ -193,7 +193,7 @@ namespace FlOverlay
 
         /// <summary>
         /// Walks these folders, then the fixed drives, skipping the projects already listed. It
-        /// does nothing while a walk runs, since ScanAsync would reset the running walk's stop flag.
+        /// does nothing while a walk runs, since a second walk would list its finds again.
         /// </summary>
         internal void Scan(IEnumerable<string> priorityFolders)
         {
@@ -285,8 +285,7 @@ namespace FlOverlay
 
         /// <summary>
         /// Counts the projects listed so far, then has the stats engine add their tempos and
-        /// plugins, repainting as it goes. A new engine each time, so that a run still stopping
-        /// can't be restarted by the next one's reset.
+        /// plugins, repainting as it goes.
         /// </summary>
         internal void OpenStats()
         {

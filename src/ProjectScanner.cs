@@ -1,11 +1,11 @@
 /*
  * Walks folder trees on a background thread and reports each project file, or zip holding one,
- * through a callback. ScanAsync resets the shared stop flags and starts the thread. Run then walks
- * the caller's existing priority folders first and every ready fixed drive after them, each
- * through ScanRoot. A volatile _cancel flag is the only signal between threads: Cancel sets it
- * from outside, and IdleExpired sets it once two minutes pass with no new project. _known holds
- * paths the caller already has, so they are skipped. The seen set stops one path being reported
- * twice within a run.
+ * through a callback. ScanAsync gives each run its own stop signal and starts the thread. Run then
+ * walks the caller's existing priority folders first and every ready fixed drive after them, each
+ * through ScanRoot. The run's stop signal is the only signal between threads: Cancel sets the
+ * latest run's from outside, and IdleExpired sets it once two minutes pass with no new project.
+ * _known holds paths the caller already has, so they are skipped. The seen set stops one path
+ * being reported twice within a run.
  */
 using System;
 using System.Collections.Generic;
@@ -30,15 +30,16 @@ namespace FlOverlay
         public void ScanAsync(IEnumerable<string> priorityRoots, HashSet<string> known,
                               Action<ProjectItem> onFound, Action onDone)
         {
-            // Both flags are reset so the same scanner can be started again after a Cancel or an
-            // idle stop. The caller's _known set is then read from the scan thread without locking
+            // A new stop signal and a reset idle flag, so the same scanner can be started again
+            // after a Cancel or an idle stop while an earlier run that is still stopping stays
+            // stopped. The caller's _known set is then read from the scan thread without locking
             // for the whole walk.
-            _cancel = false;
+            var cancel = _cancel = new CancellationTokenSource();
             StoppedIdle = false;
             _known = known;
             // As a background thread it does not keep the process alive on exit. onFound and
             // onDone run on this thread, not on the caller's.
-            var th = new Thread(() => Run(priorityRoots, onFound, onDone)) { IsBackground = true, Name = "flp-scan" };
+            var th = new Thread(() => Run(priorityRoots, onFound, onDone, cancel)) { IsBackground = true, Name = "flp-scan" };
             th.Priority = ThreadPriority.BelowNormal;   // never slow the DAW down
             th.Start();
         }
@@ -54,26 +55,26 @@ namespace FlOverlay
         /// </summary>
         public bool StoppedIdle { get; private set; }
 
-        public void Cancel() { _cancel = true; }
+        public void Cancel() { _cancel.Cancel(); }
 
         /// <summary>
         /// Checked once per directory taken off the stack, so the limit is noticed between folders
-        /// and not in the middle of a long file list. Setting _cancel also stops Run from starting
+        /// and not in the middle of a long file list. Cancelling the run also stops Run from starting
         /// the remaining roots.
         /// </summary>
-        private bool IdleExpired()
+        private bool IdleExpired(CancellationTokenSource cancel)
         {
-            if (DateTime.UtcNow - _lastNew > IdleTimeout) { StoppedIdle = true; _cancel = true; return true; }
+            if (DateTime.UtcNow - _lastNew > IdleTimeout) { StoppedIdle = true; cancel.Cancel(); return true; }
             return false;
         }
 
-        volatile bool _cancel;
+        CancellationTokenSource _cancel = new CancellationTokenSource();
         HashSet<string> _known;
 
 
         // ---------------------------------------------------------------- orchestration
 
-        void Run(IEnumerable<string> priorityRoots, Action<ProjectItem> onFound, Action onDone)
+        void Run(IEnumerable<string> priorityRoots, Action<ProjectItem> onFound, Action onDone, CancellationTokenSource cancel)
         {
             // Shared by every root of one run, with case ignored as in Windows paths. A priority
             // folder that also lies on a fixed drive is walked twice, but each file is reported
@@ -97,15 +98,15 @@ namespace FlOverlay
 
                 foreach (var root in roots)
                 {
-                    if (_cancel) break;
-                    ScanRoot(root, seen, onFound);
+                    if (cancel.IsCancellationRequested) break;
+                    ScanRoot(root, seen, onFound, cancel);
                 }
             }
             catch { /* never let a scanner crash the app */ }
             finally { onDone?.Invoke(); }
         }
 
-        void ScanRoot(string root, HashSet<string> seen, Action<ProjectItem> onFound)
+        void ScanRoot(string root, HashSet<string> seen, Action<ProjectItem> onFound, CancellationTokenSource cancel)
         {
             // plain depth-first directory walk, skipping system/tool folders and reparse points
             var stack = new Stack<string>();
@@ -113,9 +114,9 @@ namespace FlOverlay
             // The stack makes the walk LIFO: subfolders are pushed in enumeration order, so the
             // last one listed is visited first. A folder's own files are handled before any of its
             // subfolders.
-            while (stack.Count > 0 && !_cancel)
+            while (stack.Count > 0 && !cancel.IsCancellationRequested)
             {
-                if (IdleExpired()) break;
+                if (IdleExpired(cancel)) break;
                 string dir = stack.Pop();
 
                 IEnumerable<string> files = null;
@@ -124,7 +125,7 @@ namespace FlOverlay
                 {
                     foreach (var f in files)
                     {
-                        if (_cancel) break;
+                        if (cancel.IsCancellationRequested) break;
                         string ext = Path.GetExtension(f);
                         bool isFlp = ext.Equals(".flp", StringComparison.OrdinalIgnoreCase);
                         bool isZip = ext.Equals(".zip", StringComparison.OrdinalIgnoreCase);
@@ -162,7 +163,7 @@ namespace FlOverlay
                 {
                     foreach (var sub in subdirs)
                     {
-                        if (_cancel) break;
+                        if (cancel.IsCancellationRequested) break;
                         string name = Path.GetFileName(sub);
                         // Matched by folder name at any depth and ignoring case. A user folder
                         // named "temp" or "tmp" anywhere is skipped along with everything under

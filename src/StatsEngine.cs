@@ -85,9 +85,9 @@ namespace FlOverlay
         static readonly string CacheFile = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FlOverlay", "stats-cache.txt");
 
-        volatile bool _cancel;
+        CancellationTokenSource _cancel = new CancellationTokenSource();
 
-        public void Cancel() { _cancel = true; }
+        public void Cancel() { _cancel.Cancel(); }
 
         /// <summary>
         /// Run adds to data.BpmBins and data.WithBpm without resetting them, so each call needs a
@@ -96,12 +96,12 @@ namespace FlOverlay
         /// </summary>
         public void AnalyzeAsync(List<ProjectItem> projects, StatsData data, Action onProgress, Action onDone)
         {
-            _cancel = false;
-            new Thread(() => Run(projects, data, onProgress, onDone))
+            var cancel = _cancel = new CancellationTokenSource();   // its own, so a run still stopping stays stopped
+            new Thread(() => Run(projects, data, onProgress, onDone, cancel))
                 { IsBackground = true, Priority = ThreadPriority.BelowNormal, Name = "flp-stats" }.Start();
         }
 
-        void Run(List<ProjectItem> projects, StatsData data, Action onProgress, Action onDone)
+        void Run(List<ProjectItem> projects, StatsData data, Action onProgress, Action onDone, CancellationTokenSource cancel)
         {
             Dictionary<string, CacheEntry> cache = null;
             bool dirty = false;
@@ -117,7 +117,7 @@ namespace FlOverlay
                 {
                     // Returning here skips TopPlugins and Complete, but the finally block still
                     // saves newly parsed entries and calls onDone.
-                    if (_cancel) return;
+                    if (cancel.IsCancellationRequested) return;
 
                     long ticks = item.Modified.Ticks;
                     double bpm; string[] plugins;

@@ -71,22 +71,28 @@ namespace FlOverlay.Tests
         [Fact]
         public void ScannerSkipsKnownPathsAndACancelIsNoIdleStop()
         {
-            string root = NewFolder(), sub = Path.Combine(root, "sub");
-            Directory.CreateDirectory(sub);
+            string root = NewFolder(), sub = Path.Combine(root, "sub"), deeper = Path.Combine(sub, "deeper");
+            Directory.CreateDirectory(deeper);
             string known = Path.Combine(root, "known.flp"), fresh = Path.Combine(sub, "fresh.flp");
             File.WriteAllBytes(known, Project("Known", 120));
             File.WriteAllBytes(fresh, Project("Fresh", 120));
+            File.WriteAllBytes(Path.Combine(deeper, "later.flp"), Project("Later", 120));
 
             var scanner = new ProjectScanner();
             var found = new List<string>();
             var done = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
             scanner.ScanAsync(new[] { root }, new HashSet<string>(StringComparer.OrdinalIgnoreCase) { known },
-                              item => { lock (found) found.Add(item.Path); }, done.Set);
+                              item => { lock (found) found.Add(item.Path); release.Wait(); }, done.Set);
             Assert.True(PumpUntil(() => { lock (found) return found.Contains(fresh); }));
             scanner.Cancel();
-            Assert.True(done.Wait(10000));
-            Assert.DoesNotContain(known, found);
             Assert.False(scanner.StoppedIdle);
+            // Started again while the cancelled walk is still inside its callback: that walk stays stopped.
+            scanner.ScanAsync(new string[0], null, null, null);
+            release.Set();
+            Assert.True(done.Wait(10000));
+            scanner.Cancel();
+            Assert.Equal(new[] { fresh }, found);
         }
 
         [Fact]

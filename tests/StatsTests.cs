@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using static FlOverlay.Tests.TestFiles;
@@ -74,6 +75,28 @@ namespace FlOverlay.Tests
             Assert.Equal(1, Analyse(item).BpmBins[0]);
             item.Modified = new DateTime(2026, 1, 2);
             Assert.Equal(1, Analyse(item).BpmBins[5]);
+        }
+
+        [Fact]
+        public void ACancelledRunStaysStoppedWhenTheEngineStartsAgain()
+        {
+            string path = Path.Combine(NewFolder(), "many.flp");
+            File.WriteAllBytes(path, Project("Many", 120));
+            var item = new ProjectItem { Path = path, Modified = new DateTime(2026, 1, 1) };
+            var engine = new StatsEngine();
+            var data = new StatsData();
+            var progress = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var done = new ManualResetEventSlim();
+            // Progress after 15 projects holds the run while it is cancelled and the engine restarted.
+            engine.AnalyzeAsync(Enumerable.Repeat(item, 16).ToList(), data, () => { progress.Set(); release.Wait(); }, done.Set);
+            Assert.True(progress.Wait(10000));
+            engine.Cancel();
+            engine.AnalyzeAsync(new List<ProjectItem>(), new StatsData(), null, null);
+            release.Set();
+            Assert.True(done.Wait(10000));
+            Assert.Equal(15, data.ParsedDone);
+            Assert.False(data.Complete);
         }
     }
 }
