@@ -59,7 +59,7 @@ namespace FlOverlay
         readonly Panel _stats;
         readonly StatsView _statsView = new StatsView { Name = "stats", Dock = DockStyle.Fill };
         readonly Button _statsBack = new Button { AutoSize = true };
-        StatsEngine _statsEngine;
+        readonly StatsEngine _statsEngine = new StatsEngine();
         Control _view;
 
         readonly ProjectScanner _scanner = new ProjectScanner();
@@ -176,7 +176,7 @@ namespace FlOverlay
             _closed = true;
             if (_hotkeyRegistered) UnregisterHotKey(Handle, HotkeyId);
             _scanner.Cancel();
-            _statsEngine?.Cancel();
+            _statsEngine.Cancel();
             base.OnFormClosed(e);
         }
 
@@ -289,9 +289,8 @@ namespace FlOverlay
         /// </summary>
         internal void OpenStats()
         {
-            _statsEngine?.Cancel();
+            _statsEngine.Cancel();
             _statsView.Data = StatsData.Count(_projects, DateTime.Today);
-            _statsEngine = new StatsEngine();
             _statsEngine.AnalyzeAsync(new List<ProjectItem>(_projects), _statsView.Data,
                                       () => Post(_statsView.Invalidate), () => Post(_statsView.Invalidate));
             ShowView(_stats);
@@ -342,7 +341,7 @@ namespace FlOverlay
         /// </summary>
         void ShowView(Control view)
         {
-            if (view != _stats) _statsEngine?.Cancel();
+            if (view != _stats) _statsEngine.Cancel();
             _view = view;
             foreach (var v in new[] { _home, _detail, _stats })
                 v.Visible = v == view;
