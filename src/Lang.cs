@@ -23,7 +23,7 @@ namespace FlOverlay
         /// </summary>
         public static string Current = "en";
         /// <summary>
-        /// A code's position here is its column in every row of S and must agree with the branches
+        /// A code's position here is its column in every row of Texts and must agree with the branches
         /// in Index: "en" is 0, "fr" 1 and "nl" 2. Adding a language means appending a code here, a
         /// name in Names at the same position, a branch in Index and a column in the rows. Rows
         /// that are not given the new column fall back to English.
@@ -39,14 +39,14 @@ namespace FlOverlay
         /// An unknown key returns the key itself, so a mistyped key shows up as raw text such as
         /// "tab_favs" instead of throwing. A known key returns the column for Current, or row[0]
         /// when that column is missing or empty. Example: with Current set to "nl", T("btn_stats")
-        /// returns row[2]. Keys match case-sensitively because S uses the default string comparer.
+        /// returns row[2]. Keys match case-sensitively because Texts uses the default string comparer.
         /// </summary>
         public static string T(string key)
         {
             string[] row;
             // TryGetValue throws ArgumentNullException for a null key, so T(null) does not reach
             // the return-the-key fallback.
-            if (!S.TryGetValue(key, out row)) return key;
+            if (!Texts.TryGetValue(key, out row)) return key;
             // Index is evaluated again on every call rather than stored. That is what lets a
             // change to Current take effect on the very next lookup.
             int i = Index;
@@ -66,7 +66,7 @@ namespace FlOverlay
         public static string T(string key, params object[] args) => string.Format(T(key), args);
 
         /// <summary>
-        /// Maps Current to a column of S and always yields 0, 1 or 2.
+        /// Maps Current to a column of Texts and always yields 0, 1 or 2.
         /// </summary>
         static int Index
         {
@@ -87,7 +87,7 @@ namespace FlOverlay
         /// first use of any Lang member. Texts containing {n} must be read through the params
         /// overload of T, otherwise the braces appear as they are.
         /// </summary>
-        static readonly Dictionary<string, string[]> S = new Dictionary<string, string[]>
+        static readonly Dictionary<string, string[]> Texts = new Dictionary<string, string[]>
         {
             // ---- app-wide / overlay
             { "drop_hint",       new[]{ "drop a .flp or .zip anywhere",                       "déposez un .flp ou .zip ici",                "sleep hier een .flp of .zip" } },
