@@ -1,11 +1,11 @@
 /*
  * Walks folder trees on a background thread and reports each project file, or zip holding one,
- * through a callback. ScanAsync gives each run its own stop signal and starts the thread. Run then
- * walks the caller's existing priority folders first and every ready fixed drive after them, each
- * through ScanRoot. The run's stop signal is the only signal between threads: Cancel sets the
- * latest run's from outside, and IdleExpired sets it once two minutes pass with no new project.
- * _known holds paths the caller already has, so they are skipped. The seen set stops one path
- * being reported twice within a run.
+ * through a callback. ScanAsync takes a new stop signal once the last one has fired, resets the
+ * idle flag and starts the thread. Run then walks the caller's existing priority folders first and
+ * every ready fixed drive after them, each through ScanRoot. The stop signal is the only signal
+ * between threads: Cancel sets it from outside, and IdleExpired sets it once two minutes pass with
+ * no new project. _known holds paths the caller already has, so they are skipped. The seen set
+ * stops one path being reported twice within a run.
  */
 using System;
 using System.Collections.Generic;
@@ -30,11 +30,12 @@ namespace FlOverlay
         public void ScanAsync(IEnumerable<string> priorityRoots, HashSet<string> known,
                               Action<ProjectItem> onFound, Action onDone)
         {
-            // A new stop signal and a reset idle flag, so the same scanner can be started again
-            // after a Cancel or an idle stop while an earlier run that is still stopping stays
-            // stopped. The caller's _known set is then read from the scan thread without locking
-            // for the whole walk.
-            var cancel = _cancel = new CancellationTokenSource();
+            // A new stop signal once the last one has fired, and a reset idle flag, so the same
+            // scanner can be started again after a Cancel or an idle stop while an earlier run
+            // that is still stopping stays stopped. The caller's _known set is then read from the
+            // scan thread without locking for the whole walk.
+            if (_cancel.IsCancellationRequested) _cancel = new CancellationTokenSource();
+            var cancel = _cancel;
             StoppedIdle = false;
             _known = known;
             // As a background thread it does not keep the process alive on exit. onFound and

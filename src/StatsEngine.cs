@@ -96,7 +96,9 @@ namespace FlOverlay
         /// </summary>
         public void AnalyzeAsync(List<ProjectItem> projects, StatsData data, Action onProgress, Action onDone)
         {
-            var cancel = _cancel = new CancellationTokenSource();   // its own, so a run still stopping stays stopped
+            // A new stop signal once the last one has fired, so a run still stopping stays stopped.
+            if (_cancel.IsCancellationRequested) _cancel = new CancellationTokenSource();
+            var cancel = _cancel;
             new Thread(() => Run(projects, data, onProgress, onDone, cancel))
                 { IsBackground = true, Priority = ThreadPriority.BelowNormal, Name = "flp-stats" }.Start();
         }
