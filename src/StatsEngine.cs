@@ -43,8 +43,8 @@ namespace FlOverlay
 
         /// <summary>
         /// A fresh StatsData holding the totals, the activity per day and the streaks of these
-        /// projects, counted back from today; Run then adds the tempo and plugin figures. A path
-        /// containing "backup", in any case, is a backup, as FlpParser.IsBetterEntry tells them.
+        /// projects, counted back from today; Run then adds the tempo and plugin figures. Backups
+        /// are told by FlpParser.IsBackup, as the parser tells them inside a zip.
         /// </summary>
         public static StatsData Count(IEnumerable<ProjectItem> projects, DateTime today)
         {
@@ -52,7 +52,7 @@ namespace FlOverlay
             today = today.Date;
             foreach (var p in projects)
             {
-                if (p.Path.IndexOf("backup", StringComparison.OrdinalIgnoreCase) >= 0) data.TotalBackups++;
+                if (FlpParser.IsBackup(p.Path)) data.TotalBackups++;
                 else data.TotalProjects++;
                 data.TotalSize += p.SizeBytes;
                 data.ActivityByDay.TryGetValue(p.Modified.Date, out int n);

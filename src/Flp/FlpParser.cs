@@ -133,10 +133,19 @@ namespace FlOverlay.Flp
         /// </summary>
         private static bool IsBetterEntry(ZipArchiveEntry candidate, ZipArchiveEntry current)
         {
-            bool candidateBackup = candidate.FullName.IndexOf("backup", StringComparison.OrdinalIgnoreCase) >= 0;
-            bool currentBackup = current.FullName.IndexOf("backup", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool candidateBackup = IsBackup(candidate.FullName);
+            bool currentBackup = IsBackup(current.FullName);
             if (candidateBackup != currentBackup) return !candidateBackup;
             return candidate.Length > current.Length;
+        }
+
+        /// <summary>
+        /// A path with "backup" anywhere in it, in any case, is a backup copy; the stats count
+        /// backups by the same rule.
+        /// </summary>
+        internal static bool IsBackup(string path)
+        {
+            return path.IndexOf("backup", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private static bool LooksLikeZip(byte[] b)
