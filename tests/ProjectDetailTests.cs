@@ -3,7 +3,6 @@
  * parser rules it rests on.
  */
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using FlOverlay.Flp;
 using Xunit;
@@ -17,15 +16,10 @@ namespace FlOverlay.Tests
         public void LoadProjectShowsTheFileAndTheZipHoldingIt()
         {
             string dir = NewFolder();
-            string flp = Path.Combine(dir, "night.flp"), backup = Path.Combine(dir, "old.flp"), zip = Path.Combine(dir, "pack.zip");
+            string flp = Path.Combine(dir, "night.flp"), zip = Path.Combine(dir, "pack.zip");
             File.WriteAllBytes(flp, FlpBytes(Word(66, 120), Text(194, "Night Drive"), Text(207, "DJ Test"),
                                         Text(201, "Lead Synth"), Text(203, "Kick"), Text(203, "Clap")));
-            File.WriteAllBytes(backup, Project("Old Drive", 100));
-            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            {
-                archive.CreateEntryFromFile(backup, "Backup/night.flp");
-                archive.CreateEntryFromFile(flp, "night.flp");
-            }
+            Zip(zip, ("Backup/night.flp", Project("Old Drive", 100)), ("night.flp", File.ReadAllBytes(flp)));
 
             using (var form = new OverlayForm())
             {
@@ -74,13 +68,7 @@ namespace FlOverlay.Tests
 
             // a non-backup entry wins over a larger backup
             string zip = Path.Combine(dir, "p.zip");
-            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            {
-                foreach (var (name, bytes) in new[] { ("backup/big.flp", Project("Backup", 90, "A", "B", "C")),
-                                                      ("songs/small.flp", Project("Real", 90)) })
-                    using (var s = archive.CreateEntry(name).Open())
-                        s.Write(bytes, 0, bytes.Length);
-            }
+            Zip(zip, ("backup/big.flp", Project("Backup", 90, "A", "B", "C")), ("songs/small.flp", Project("Real", 90)));
             Assert.Equal("Real", FlpParser.Parse(zip).Title);
         }
     }

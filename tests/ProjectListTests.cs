@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -16,13 +15,6 @@ namespace FlOverlay.Tests
 {
     public class ProjectListTests
     {
-        static void Zip(string path, string entry, byte[] bytes)
-        {
-            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
-            using (var s = archive.CreateEntry(entry).Open())
-                s.Write(bytes, 0, bytes.Length);
-        }
-
         [Fact]
         public void ScanListsProjectsAndZipsHoldingOne()
         {
@@ -32,8 +24,8 @@ namespace FlOverlay.Tests
             Directory.CreateDirectory(songs);
             Directory.CreateDirectory(hidden);
             File.WriteAllBytes(Path.Combine(songs, "scan-song.flp"), Project("Song", 120));
-            Zip(Path.Combine(songs, "scan-pack.zip"), "pack/inner.flp", Project("Inner", 120));
-            Zip(Path.Combine(root, "scan-empty.zip"), "readme.txt", new byte[] { 1, 2, 3 });
+            Zip(Path.Combine(songs, "scan-pack.zip"), ("pack/inner.flp", Project("Inner", 120)));
+            Zip(Path.Combine(root, "scan-empty.zip"), ("readme.txt", new byte[] { 1, 2, 3 }));
             File.WriteAllBytes(Path.Combine(hidden, "scan-hidden.flp"), Project("Hidden", 120));
 
             using (var form = ScannedForm(root, "scan-song.flp", "scan-pack.zip"))

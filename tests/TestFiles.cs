@@ -1,11 +1,12 @@
 /*
  * Helpers shared by the tests: writes small .flp files event by event (FLhd header, then an FLdt
- * chunk), makes temp folders, finds a form's controls and pumps its messages while waiting.
+ * chunk) and zips, makes temp folders, finds a form's controls and pumps its messages while waiting.
  */
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -51,6 +52,14 @@ namespace FlOverlay.Tests
         public static byte[] Project(string title, double bpm, params string[] plugins) =>
             FlpBytes(new[] { Dword(156, (int)(bpm * 1000)), Text(194, title) }
                 .Concat(plugins.Select(p => Text(201, p))).ToArray());
+
+        public static void Zip(string path, params (string entry, byte[] bytes)[] entries)
+        {
+            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
+                foreach (var (entry, bytes) in entries)
+                    using (var s = archive.CreateEntry(entry).Open())
+                        s.Write(bytes, 0, bytes.Length);
+        }
 
         public static string NewFolder()
         {
